@@ -4,9 +4,8 @@ using Zennoro.Extensions;
 using ZalnoRex.Forms;
 using ZalnoRex.Models;
 using ZalnoRex.Module;
-using ZalnoRex.Repositories;
 using ZalnoRex.Services.Certificate;
-using ZalnoRex.Services.Logging;
+using ZalnoRex.Services.Extensions;
 using ZalnoRex.Services.Navigation;
 using ZalnoRex.Views.Utilities;
 using System;
@@ -197,6 +196,11 @@ namespace ZalnoRex.Views
             }
         }
 
+        private void ChBoxNetwShPasswd_CheckedChanged(object sender, EventArgs e)
+        {
+            this.txtPasswdWiFiCert.UseSystemPasswordChar = !this.chBoxNetwShPasswd.Checked;
+        }
+
         private void BtnWiFiCertUpload_Click(object sender, EventArgs e)
         {
             // A second click while an upload is still running is ignored, because RunWorkerAsync
@@ -320,6 +324,7 @@ namespace ZalnoRex.Views
             this.txtPasswdWiFiCert.Name = "txtPasswdWiFiCert";
             this.txtPasswdWiFiCert.Size = new System.Drawing.Size(357, 20);
             this.txtPasswdWiFiCert.TabIndex = 57;
+            this.txtPasswdWiFiCert.UseSystemPasswordChar = true;
             // 
             // chBoxNetwShPasswd
             // 
@@ -330,6 +335,7 @@ namespace ZalnoRex.Views
             this.chBoxNetwShPasswd.TabIndex = 58;
             this.chBoxNetwShPasswd.Text = "Show Password";
             this.chBoxNetwShPasswd.UseVisualStyleBackColor = true;
+            this.chBoxNetwShPasswd.CheckedChanged += new System.EventHandler(this.ChBoxNetwShPasswd_CheckedChanged);
             // 
             // RadiusCertificatesView
             // 

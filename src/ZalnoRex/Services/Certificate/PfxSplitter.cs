@@ -89,9 +89,9 @@ namespace ZalnoRex.Services.Certificate
                 new[] {intermediateChainAsPem, rootChainAsPem, privateKeyAsPem}
                     .FirstOrDefault(x => x.IsT1);
 
-            // FirstOrDefault yields a default OneOf when no encoding failed, so a non-default
-            // value means an error was found.
-            if (!result.Equals(default))
+            // FirstOrDefault yields a default OneOf, holding T0, when no encoding failed, so only
+            // a T1 value means an error was found.
+            if (result.IsT1)
             {
                 return new Error<string>(result.AsT1.Value);
             }
@@ -158,7 +158,7 @@ namespace ZalnoRex.Services.Certificate
                 var result = new[] {intermediateChainAsPem, rootChainAsPem, privateKeyAsPem}
                              .FirstOrDefault(x => x.IsT1);
 
-                if (!result.Equals(default))
+                if (result.IsT1)
                 {
                     return new Error<string>(result.AsT1.Value);
                 }
