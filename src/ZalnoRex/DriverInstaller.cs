@@ -117,8 +117,10 @@ namespace ZalnoRex
 
                 proc.Start();
 
+                // Standard output is read alongside, so a full pipe never blocks the tool.
+                var strStdOutTask = proc.StandardOutput.ReadToEndAsync();
                 string strErrOut = proc.StandardError.ReadToEnd();
-                string strStdOut = proc.StandardOutput.ReadToEnd();
+                string strStdOut = strStdOutTask.Result;
 
                 proc.WaitForExit();
                 proc.Dispose();

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -30,6 +32,25 @@ namespace ZalnoRex.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        private static string ReadLink(string path)
+        {
+            var buffer = new byte[4096];
+            return Encoding.UTF8.GetString(buffer, 0, Math.Max(0, readlink(path, buffer, buffer.Length)));
+        }
+
+        private static MainForm ShowUploadForm(string port)
+        {
+            var form = new MainForm(new ZennoroContext { CurrentPort = "No Device" });
+            form.Show();
+            Find<ComboBox>(form, "cmbPort").Text = port;
+            Find<TextBox>(form, "txtWiFiCert").Text = Path.GetFullPath(Path.Combine("Data", "chain.pfx"));
+            Find<TextBox>(form, "txtPasswdWiFiCert").Text = "test";
+            return form;
         }
 
         [Fact]
@@ -85,12 +106,8 @@ namespace ZalnoRex.Tests
             try
             {
                 PumpUntil(() => File.Exists(link), 10);
-                using var form = new MainForm(new ZennoroContext { CurrentPort = "No Device" });
-                form.Show();
-                Find<ComboBox>(form, "cmbPort").Text = link;
-                Find<TextBox>(form, "txtWiFiCert").Text = Path.GetFullPath(Path.Combine("Data", "chain.pfx"));
+                using var form = ShowUploadForm(link);
                 var password = Find<TextBox>(form, "txtPasswdWiFiCert");
-                password.Text = "test";
                 Assert.True(password.UseSystemPasswordChar);
                 Find<CheckBox>(form, "chBoxNetwShPasswd").Checked = true;
                 Assert.False(password.UseSystemPasswordChar);
@@ -104,6 +121,33 @@ namespace ZalnoRex.Tests
                 Assert.Equal(CertificateTests.Data("root.der"), File.ReadAllBytes(Path.Combine(folder, "cert", "ca.pem")));
                 Assert.Equal(CertificateTests.Data("key.der"), File.ReadAllBytes(Path.Combine(folder, "cert", "private.key")));
                 Assert.Equal(CertificateTests.Data("client.der"), File.ReadAllBytes(Path.Combine(folder, "cert", "client.pem")));
+            }
+            finally
+            {
+                module.Kill();
+            }
+        }
+
+        [Fact]
+        public void UploadClosesThePortWhenTheModuleDoesNotAnswer()
+        {
+            string link = Path.Combine(Path.GetTempPath(), "silent-" + Guid.NewGuid().ToString("N"));
+            string pty = "import os, sys, time; master, slave = os.openpty(); os.symlink(os.ttyname(slave), sys.argv[1]); time.sleep(120)";
+            using var module = Process.Start(new ProcessStartInfo("python3", $"-c \"{pty}\" \"{link}\"") { UseShellExecute = false });
+            try
+            {
+                PumpUntil(() => File.Exists(link), 10);
+                using var form = ShowUploadForm(link);
+                Find<Button>(form, "btnWiFiCertUpload").PerformClick();
+
+                Form box = null;
+                PumpUntil(() => (box = Application.OpenForms.OfType<Form>().FirstOrDefault(open => open != form)) != null, 30);
+                Assert.NotNull(box);
+                box.Invoke(new Action(box.Close));
+                string port = ReadLink(link);
+                Func<bool> portOpen = () => Directory.GetFiles("/proc/self/fd").Select(ReadLink).Contains(port);
+                PumpUntil(() => !portOpen(), 5);
+                Assert.False(portOpen());
             }
             finally
             {

@@ -75,8 +75,10 @@ namespace ZalnoRex.Views
 
         private void Upload(object sender, DoWorkEventArgs e)
         {
+            // The certificate path and password are read on the UI thread and handed in here.
+            string[] fields = (string[])e.Argument;
             // Check if input txtbox is valid
-            if (!File.Exists(this.txtWiFiCert.Text))
+            if (!File.Exists(fields[0]))
             {
                 // Upload runs on the BackgroundWorker thread, so PostMessage marshals each line to
                 // the UI thread before it reaches the console.
@@ -89,12 +91,12 @@ namespace ZalnoRex.Views
             // Split the pfx
             try
             {
-                PostMessage("Extracting certificates from " + this.txtWiFiCert.Text);
+                PostMessage("Extracting certificates from " + fields[0]);
                 // The password is passed as a SecureString, and Split returns a result that either
                 // carries the split certificates or an error value instead of throwing for bad
                 // input.
-                var y = this.pfxSplitter.Split(File.ReadAllBytes(this.txtWiFiCert.Text),
-                    this.txtPasswdWiFiCert.Text.ToSecureString());
+                var y = this.pfxSplitter.Split(File.ReadAllBytes(fields[0]),
+                    fields[1].ToSecureString());
 
                 // Switch calls exactly one branch: write_certificates on success, or the lambda
                 // with the error, whose text is shown in both the console and a message box.
@@ -131,13 +133,14 @@ namespace ZalnoRex.Views
 
             // Creating an object of the module
             string filePath;
+            CC3200 radiocc3200Instance = null;
 
             PostMessage("Connecting");
             try
             {
                 // The module is opened at 921600 baud on the port held by the context; the
                 // bootloader switch must come after Connect and before any WriteFile.
-                CC3200 radiocc3200Instance = new CC3200(comPort, 921600);
+                radiocc3200Instance = new CC3200(comPort, 921600);
                 radiocc3200Instance.Connect();
 
                 PostMessage("Switching to bootloader");
@@ -152,7 +155,7 @@ namespace ZalnoRex.Views
                 filePath = "/cert/ca.pem";
                 PostMessage("Writing Root certificate");
                 // The files are written in a fixed order (CA, key, client certificate); if one
-                // write throws, the later writes and the Disconnect call are skipped.
+                // write throws, the later writes are skipped and the catch closes the port.
                 radiocc3200Instance.WriteFile(
                     pemToDerFormatter.Format(cert.ParentCertificates.ToArray()), filePath);
 
@@ -169,8 +172,7 @@ namespace ZalnoRex.Views
                     pemToDerFormatter.Format(cert.Certificate.ToArray()), filePath);
 
                 PostMessage("Restarting");
-                // Disconnect runs only after all three writes succeed, and the console labels this
-                // step as the restart.
+                // After all three writes succeed, the console labels Disconnect as the restart.
                 radiocc3200Instance.Disconnect();
 
                 PostMessage("Finished");
@@ -180,6 +182,7 @@ namespace ZalnoRex.Views
             {
                 MessageBox.Show(ex.Message, Application.ProductName,
                             MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                radiocc3200Instance?.Disconnect();
             }
         }
 
@@ -209,7 +212,7 @@ namespace ZalnoRex.Views
             {
                 return;
             }
-            this.worker.RunWorkerAsync();
+            this.worker.RunWorkerAsync(new[] { this.txtWiFiCert.Text, this.txtPasswdWiFiCert.Text });
         }
 
         protected override void Dispose(bool disposing)
