@@ -68,25 +68,25 @@ namespace ZalnoRex.Services.Certificate
 
             // For the chain R, I, L, the extracted list is [R, I]. L is the only entry left out of
             // it.
-            var clientCertificates = parentCertificates.AsT0 as X509CertificateEntry[] ?? parentCertificates.AsT0.ToArray();
+            var parentCertificateEntries = parentCertificates.AsT0 as X509CertificateEntry[] ?? parentCertificates.AsT0.ToArray();
 
-            // The first certificate not in the extracted chain goes into the root slot. First
+            // The first certificate not in the extracted chain is the client certificate. First
             // throws if none remains.
-            var parentCertificate =
+            var clientCertificate =
                 x509CertificateEntries
-                    .Except(clientCertificates)
+                    .Except(parentCertificateEntries)
                     .First()
                     .Certificate;
 
-            OneOf<byte[], Error<string>> intermediateChainAsPem =
-                EncodeToPem(clientCertificates.Select(x => x.Certificate));
-            OneOf<byte[], Error<string>> rootChainAsPem =
-                EncodeToPem(new[] {parentCertificate});
+            OneOf<byte[], Error<string>> parentChainAsPem =
+                EncodeToPem(parentCertificateEntries.Select(x => x.Certificate));
+            OneOf<byte[], Error<string>> clientCertificateAsPem =
+                EncodeToPem(new[] {clientCertificate});
             OneOf<byte[], Error<string>> privateKeyAsPem =
                 EncodeToPem(asymmetricKeyEntries.Select(x => x.Key));
 
             var result =
-                new[] {intermediateChainAsPem, rootChainAsPem, privateKeyAsPem}
+                new[] {parentChainAsPem, clientCertificateAsPem, privateKeyAsPem}
                     .FirstOrDefault(x => x.IsT1);
 
             // FirstOrDefault yields a default OneOf, holding T0, when no encoding failed, so only
@@ -96,7 +96,7 @@ namespace ZalnoRex.Services.Certificate
                 return new Error<string>(result.AsT1.Value);
             }
 
-            return new PfxSplitterResult(rootChainAsPem.AsT0, privateKeyAsPem.AsT0, intermediateChainAsPem.AsT0);
+            return new PfxSplitterResult(clientCertificateAsPem.AsT0, privateKeyAsPem.AsT0, parentChainAsPem.AsT0);
         }
 
         /// <summary>
@@ -131,31 +131,31 @@ namespace ZalnoRex.Services.Certificate
                     .Select(x => store.GetKey(x))
                     .Where(x => x != null);
 
-            var intermediateCertificates = ExtractParentCertificates(x509CertificateEntries);
+            var parentCertificates = ExtractParentCertificates(x509CertificateEntries);
 
             // Without a supplied root, the bundle must contain exactly one self-signed certificate
             // to anchor the chain.
             if (rootCer == null)
             {
-                if (intermediateCertificates.IsT1)
+                if (parentCertificates.IsT1)
                 {
                     return new Error<string>("Cannot identify the Root certificate in the PKCS12 file. Make sure it contains a valid Root certificate or add the Root certificate below.");
                 }
-                var clientCertificates = intermediateCertificates.AsT0 as X509CertificateEntry[] ?? intermediateCertificates.AsT0.ToArray();
+                var parentCertificateEntries = parentCertificates.AsT0 as X509CertificateEntry[] ?? parentCertificates.AsT0.ToArray();
 
-                var intermediateChainCertificates = clientCertificates.Select(x => x.Certificate);
+                var parentChainCertificates = parentCertificateEntries.Select(x => x.Certificate);
 
-                var parentCertificate =
+                var clientCertificate =
                     x509CertificateEntries
-                        .Except(clientCertificates)
+                        .Except(parentCertificateEntries)
                         .First()
                         .Certificate;
 
-                var intermediateChainAsPem = EncodeToPem(intermediateChainCertificates);
-                var rootChainAsPem = EncodeToPem(new[] { parentCertificate });
+                var parentChainAsPem = EncodeToPem(parentChainCertificates);
+                var clientCertificateAsPem = EncodeToPem(new[] { clientCertificate });
                 var privateKeyAsPem = EncodeToPem(asymmetricKeyEntries.Select(x => x.Key));
 
-                var result = new[] {intermediateChainAsPem, rootChainAsPem, privateKeyAsPem}
+                var result = new[] {parentChainAsPem, clientCertificateAsPem, privateKeyAsPem}
                              .FirstOrDefault(x => x.IsT1);
 
                 if (result.IsT1)
@@ -163,26 +163,26 @@ namespace ZalnoRex.Services.Certificate
                     return new Error<string>(result.AsT1.Value);
                 }
 
-                return new PfxSplitterResult(rootChainAsPem.AsT0, privateKeyAsPem.AsT0,
-                    intermediateChainAsPem.AsT0);
+                return new PfxSplitterResult(clientCertificateAsPem.AsT0, privateKeyAsPem.AsT0,
+                    parentChainAsPem.AsT0);
             }
             else
             {
-                // The supplied certificate is written as the intermediate part, and the bundle's
-                // first certificate as the root part. Encoding errors are not checked on this
-                // path.
+                // The supplied certificate is written as the parent chain, and the bundle's
+                // first certificate as the client certificate. Encoding errors are not checked on
+                // this path.
                 var rootChainCertificate = new[] { rootCer };
                 // First throws when the bundle holds no certificates.
-                var parentCertificate =
+                var clientCertificate =
                         x509CertificateEntries.First()
                             .Certificate;
 
-                var intermediateChainAsPem = EncodeToPem(rootChainCertificate);
-                var rootChainAsPem = EncodeToPem(new[] { parentCertificate });
+                var parentChainAsPem = EncodeToPem(rootChainCertificate);
+                var clientCertificateAsPem = EncodeToPem(new[] { clientCertificate });
                 var privateKeyAsPem = EncodeToPem(asymmetricKeyEntries.Select(x => x.Key));
 
-                return new PfxSplitterResult(rootChainAsPem.AsT0, privateKeyAsPem.AsT0,
-                    intermediateChainAsPem.AsT0);
+                return new PfxSplitterResult(clientCertificateAsPem.AsT0, privateKeyAsPem.AsT0,
+                    parentChainAsPem.AsT0);
             }
         }
 
