@@ -255,8 +255,6 @@ namespace ZalnoRex.Services.Certificate
 
             while (current != null)
             {
-                var previous = current;
-
                 parentCertificate = current;
 
                 current =
@@ -264,7 +262,7 @@ namespace ZalnoRex.Services.Certificate
 
                 if (current != null)
                 {
-                    certificateChain.Add(previous);
+                    certificateChain.Add(parentCertificate);
                 }
             }
 
@@ -282,23 +280,21 @@ namespace ZalnoRex.Services.Certificate
                 return false;
             }
 
-            var rightIssuerDN = left.Certificate?.IssuerDN;
+            var leftIssuerDN = left.Certificate?.IssuerDN;
 
-            if (rightIssuerDN == null)
+            if (leftIssuerDN == null)
             {
                 return false;
             }
 
-            var leftSubjectDN = right.Certificate?.SubjectDN;
+            var rightSubjectDN = right.Certificate?.SubjectDN;
 
-            if (leftSubjectDN == null)
+            if (rightSubjectDN == null)
             {
                 return false;
             }
 
-            var result = leftSubjectDN.Equivalent(rightIssuerDN);
-
-            return result;
+            return rightSubjectDN.Equivalent(leftIssuerDN);
         }
 
         /// <summary>
