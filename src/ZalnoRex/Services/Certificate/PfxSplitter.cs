@@ -307,7 +307,7 @@ namespace ZalnoRex.Services.Certificate
             {
                 case X509Certificate certificate:
                 {
-                    if ((decimal) certificate.GetEncoded().Length > 3656.000000000000000000000000M)
+                    if (certificate.GetEncoded().Length > 3656)
                     {
                         return string.Format(
                             "Certificate {0} is too big. Only {1}KB is accepted.",
@@ -321,8 +321,8 @@ namespace ZalnoRex.Services.Certificate
                 {
                     // A key is measured by its encoded PKCS#8 PrivateKeyInfo size, not by its
                     // in-memory form.
-                    if ((decimal) PrivateKeyInfoFactory.CreatePrivateKeyInfo(keyParameter).GetEncoded()
-                        .Length > 3656.000000000000000000000000M)
+                    if (PrivateKeyInfoFactory.CreatePrivateKeyInfo(keyParameter).GetEncoded()
+                        .Length > 3656)
                     {
                         return string.Format(
                             "The private key is too big. Only {0}KB is accepted.",
