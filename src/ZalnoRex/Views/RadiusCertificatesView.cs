@@ -95,15 +95,15 @@ namespace ZalnoRex.Views
                 // The password is passed as a SecureString, and Split returns a result that either
                 // carries the split certificates or an error value instead of throwing for bad
                 // input.
-                var y = this.pfxSplitter.Split(File.ReadAllBytes(fields[0]),
+                var splitResult = this.pfxSplitter.Split(File.ReadAllBytes(fields[0]),
                     fields[1].ToSecureString());
 
                 // Switch calls exactly one branch: write_certificates on success, or the lambda
                 // with the error, whose text is shown in both the console and a message box.
-                y.Switch(write_certificates, x =>
+                splitResult.Switch(write_certificates, error =>
                 {
-                    PostMessage("Error during extraction: " + x.Value);
-                    MessageBox.Show(x.Value, "Error message", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    PostMessage("Error during extraction: " + error.Value);
+                    MessageBox.Show(error.Value, "Error message", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 });
             }
             catch (Exception ex)

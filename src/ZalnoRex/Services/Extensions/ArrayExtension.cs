@@ -7,10 +7,10 @@ namespace ZalnoRex.Services.Extensions
         public static byte[] SubArray(this byte[] source, int from, int length)
         {
             // Array.Copy throws if from plus length runs past the end of source.
-            byte[] _destination = new byte[length];
-            Array.Copy(source, from, _destination, 0, length);
+            byte[] destination = new byte[length];
+            Array.Copy(source, from, destination, 0, length);
 
-            return _destination;
+            return destination;
         }
     }
 }

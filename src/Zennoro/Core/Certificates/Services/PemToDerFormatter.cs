@@ -23,9 +23,9 @@ namespace Zennoro.Core.Certificates.Services
             }
         }
 
-        private static bool IsPem(byte[] @object)
+        private static bool IsPem(byte[] data)
         {
-            var pemString = Encoding.UTF8.GetString(@object)
+            var pemString = Encoding.UTF8.GetString(data)
                 .Trim();
 
             return pemString.StartsWith("-----BEGIN", StringComparison.InvariantCulture);
