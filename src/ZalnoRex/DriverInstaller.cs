@@ -89,7 +89,7 @@ namespace ZalnoRex
         /// <summary>
         /// This function install FTDI USB driver.
         /// The driver path comes from the total installation path say, for example, C:\Program Files (x86)\ZalnoRex.
-        /// This function is called within DriverInstaller function in CLI class, and its called when performing the MSI installation.
+        /// This function is called from Install, when performing the MSI installation.
         /// </summary>
         /// <param name="driverPath"></param>
         private static void driverInstall(string driverPath)
